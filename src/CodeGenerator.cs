@@ -1,0 +1,433 @@
+using System;
+using System.Collections;
+using System.Security.Cryptography;
+using System.Text;
+using Management;
+using StringDecoder;
+
+namespace Licensing
+{
+    internal sealed partial class CodeGenerator
+    {
+        // Methods
+        internal static string BuildFingerprint(bool useFallbackValue, bool useUpperValue,
+            bool useExtendedValue, bool useSerialNumber)
+        {
+            // Builds five groups of hash bytes: four optional groups, each followed by the
+            // separator, and a final group with no separator. A group that is switched off hashes
+            // the code built so far, so it depends on every earlier group. Reordering the groups
+            // or changing the byte format changes every later group.
+            string result = "";
+
+            // This is a process-wide setting: RSA key containers created after this point use the
+            // machine key store instead of the current user's profile.
+            RSACryptoServiceProvider.UseMachineKeyStore = true;
+            byte[] data;
+            if (useFallbackValue)
+            {
+                // Text is hashed as UTF-16 (Encoding.Unicode), so a stored code only matches while
+                // this encoding and these byte positions stay the same.
+                data = DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(GetFallbackValue()));
+                // Byte positions go up to 15, so the digest must be at least 16 bytes long.
+                result += data[3].ToString(DecodingProvider.DecodeString(2416));
+                result = result + data[11].ToString(DecodingProvider.DecodeString(2416)) + DecodingProvider.DecodeString(1522);
+            }
+            else
+            {
+                // This assigns instead of appending, but result is still empty here, so both give
+                // the same start.
+                result = DecodingProvider.DecodeString(2424);
+            }
+
+            byte[] buffer2;
+            if (useUpperValue)
+            {
+                buffer2 = DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(GetUpperValue()));
+                result += buffer2[3].ToString(DecodingProvider.DecodeString(2416));
+                result = result + buffer2[11].ToString(DecodingProvider.DecodeString(2416)) + DecodingProvider.DecodeString(1522);
+            }
+            else
+            {
+                // When a switch is off, a group is still emitted, derived from the code so far.
+                // The code therefore has the same number of groups whatever the flags are.
+                buffer2 = DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(result));
+                result += buffer2[15].ToString(DecodingProvider.DecodeString(2416));
+                result = result + buffer2[7].ToString(DecodingProvider.DecodeString(2416)) + DecodingProvider.DecodeString(1522);
+            }
+
+            byte[] buffer3;
+            if (useExtendedValue)
+            {
+                buffer3 = DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(GetExtendedValue()));
+                result += buffer3[3].ToString(DecodingProvider.DecodeString(2416));
+                result = result + buffer3[11].ToString(DecodingProvider.DecodeString(2416)) + DecodingProvider.DecodeString(1522);
+            }
+            else
+            {
+                buffer3 = DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(result));
+                result += buffer3[2].ToString(DecodingProvider.DecodeString(2416));
+                result = result + buffer3[14].ToString(DecodingProvider.DecodeString(2416)) + DecodingProvider.DecodeString(1522);
+            }
+
+            byte[] buffer4;
+            if (useSerialNumber)
+            {
+                buffer4 = DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(GetSerialNumber()));
+                result += buffer4[3].ToString(DecodingProvider.DecodeString(2416));
+                result = result + buffer4[11].ToString(DecodingProvider.DecodeString(2416)) + DecodingProvider.DecodeString(1522);
+            }
+            else
+            {
+                buffer4 = DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(result));
+                result += buffer4[1].ToString(DecodingProvider.DecodeString(2416));
+                result = result + buffer4[9].ToString(DecodingProvider.DecodeString(2416)) + DecodingProvider.DecodeString(1522);
+            }
+
+            // The last group hashes the whole code before it, so it changes whenever any earlier
+            // group changes.
+            byte[] buffer5 = DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(result));
+            result += buffer5[1].ToString(DecodingProvider.DecodeString(2416));
+            return (result + buffer5[9].ToString(DecodingProvider.DecodeString(2416)));
+        }
+
+        /// <summary>
+        /// Reads one property from the first query result that passes the filters and keeps only
+        /// the text after its last backslash. The result is cached on the first call, even when it
+        /// is empty or the query failed, so the query never runs again in this process.
+        /// </summary>
+        private static string GetDeviceName()
+        {
+            if (LegacyFlag1)
+            {
+                return LegacyText1;
+            }
+            // The flag is set before querying, so a failing query is not retried on later calls.
+            LegacyFlag1 = true;
+            try
+            {
+                string str = string.Empty;
+                WmiSearcher searcher = new WmiSearcher(DecodingProvider.DecodeString(2438));
+                foreach (WmiObject item in searcher.Get())
+                {
+                    // An exception on one object skips only that object, and the scan carries on.
+                    try
+                    {
+                        // The filters below clear str so the loop moves on. The loop only breaks
+                        // on a value that passed all of them.
+                        if ((str == string.Empty) && (item.GetProperties()[DecodingProvider.DecodeString(2472)] != null) &&
+                            (item.GetProperties()[DecodingProvider.DecodeString(2472)].GetValue() != null))
+                        {
+                            str = item.GetProperties()[DecodingProvider.DecodeString(2472)].GetValue().ToString();
+                            if ((str.Length > 0) && (str.IndexOf(DecodingProvider.DecodeString(2498)) >= 0))
+                            {
+                                str = "";
+                            }
+                            if ((item.GetProperties()[DecodingProvider.DecodeString(2516)] != null) &&
+                                (item.GetProperties()[DecodingProvider.DecodeString(2516)].GetValue() != null) &&
+                                (item.GetProperties()[DecodingProvider.DecodeString(2516)].GetValue().ToString().ToUpper().IndexOf(DecodingProvider.DecodeString(2538)) >= 0))
+                            {
+                                str = "";
+                            }
+                            if ((item.GetProperties()[DecodingProvider.DecodeString(2560)] != null) &&
+                                (item.GetProperties()[DecodingProvider.DecodeString(2560)].GetValue() != null))
+                            {
+                                if (item.GetProperties()[DecodingProvider.DecodeString(2560)].GetValue().ToString() == DecodingProvider.DecodeString(2590))
+                                {
+                                    str = "";
+                                }
+                                if (item.GetProperties()[DecodingProvider.DecodeString(2560)].GetValue().ToString() == DecodingProvider.DecodeString(2600))
+                                {
+                                    str = "";
+                                }
+                            }
+                            if (str.Length == 0)
+                            {
+                                str = string.Empty;
+                            }
+                            else
+                            {
+                                break;
+                            }
+                        }
+                    }
+                    catch
+                    {
+                    }
+                }
+                if (str == string.Empty)
+                {
+                    str = "";
+                }
+                LegacyText1 = str;
+                if (LegacyText1.Length > 0)
+                {
+                    // When there is no backslash, Split returns the whole string as one element,
+                    // so the value is kept unchanged.
+                    string[] strArray = LegacyText1.Split('\\');
+                    LegacyText1 = strArray[strArray.Length - 1];
+                }
+            }
+            catch
+            {
+                LegacyText1 = "";
+            }
+            return LegacyText1;
+        }
+
+        /// <summary>
+        /// Uses the same search, filters and caching as GetDeviceName, except for the upper-cased
+        /// property check. It can therefore return a value that GetDeviceName rejects.
+        /// </summary>
+        private static string GetBoardSerial()
+        {
+            if (LegacyFlag2)
+            {
+                return LegacyText2;
+            }
+            LegacyFlag2 = true;
+            try
+            {
+                string str = string.Empty;
+                WmiSearcher searcher = new WmiSearcher(DecodingProvider.DecodeString(2438));
+                foreach (WmiObject item in searcher.Get())
+                {
+                    try
+                    {
+                        if ((str == string.Empty) && (item.GetProperties()[DecodingProvider.DecodeString(2472)] != null) &&
+                            (item.GetProperties()[DecodingProvider.DecodeString(2472)].GetValue() != null))
+                        {
+                            str = item.GetProperties()[DecodingProvider.DecodeString(2472)].GetValue().ToString();
+                            if ((str.Length > 0) && (str.IndexOf(DecodingProvider.DecodeString(2498)) >= 0))
+                            {
+                                str = "";
+                            }
+                            if ((item.GetProperties()[DecodingProvider.DecodeString(2560)] != null) &&
+                                (item.GetProperties()[DecodingProvider.DecodeString(2560)].GetValue() != null))
+                            {
+                                if (item.GetProperties()[DecodingProvider.DecodeString(2560)].GetValue().ToString() == DecodingProvider.DecodeString(2590))
+                                {
+                                    str = "";
+                                }
+                                if (item.GetProperties()[DecodingProvider.DecodeString(2560)].GetValue().ToString() == DecodingProvider.DecodeString(2600))
+                                {
+                                    str = "";
+                                }
+                            }
+                            if (str.Length == 0)
+                            {
+                                str = string.Empty;
+                            }
+                            else
+                            {
+                                break;
+                            }
+                        }
+                    }
+                    catch
+                    {
+                    }
+                }
+                if (str == string.Empty)
+                {
+                    str = "";
+                }
+                LegacyText2 = str;
+                if (LegacyText2.Length > 0)
+                {
+                    string[] strArray = LegacyText2.Split('\\');
+                    LegacyText2 = strArray[strArray.Length - 1];
+                }
+            }
+            catch
+            {
+                LegacyText2 = "";
+            }
+            return LegacyText2;
+        }
+
+        /// <summary>
+        /// Works in two passes. In the first pass, a usable value on any object that passes the
+        /// filters is returned at once; otherwise that object's key is collected. In the second
+        /// pass, each collected key is looked up, in order, in a second query. The first call
+        /// returns empty when nothing is found or the query fails.
+        /// </summary>
+        private static string GetProcessorId()
+        {
+            if (LegacyFlag3)
+            {
+                return LegacyText3;
+            }
+            LegacyFlag3 = true;
+            try
+            {
+                ArrayList list = new ArrayList();
+                WmiSearcher searcher1 = new WmiSearcher(DecodingProvider.DecodeString(2612));
+                foreach (WmiObject enumerator2 in searcher1.Get())
+                {
+                    if (enumerator2[DecodingProvider.DecodeString(2674)] != null &&
+                        enumerator2[DecodingProvider.DecodeString(2560)] != null &&
+                        enumerator2[DecodingProvider.DecodeString(2560)].ToString() != DecodingProvider.DecodeString(2590) &&
+                        enumerator2[DecodingProvider.DecodeString(2560)].ToString() != DecodingProvider.DecodeString(2600))
+                    {
+                        bool include = true;
+                        if (enumerator2[DecodingProvider.DecodeString(2516)] != null &&
+                            enumerator2[DecodingProvider.DecodeString(2516)].ToString() == DecodingProvider.DecodeString(2694))
+                        {
+                            include = false;
+                        }
+                        if (include)
+                        {
+                            if (enumerator2[DecodingProvider.DecodeString(2728)] != null)
+                            {
+                                object obj2 = enumerator2[DecodingProvider.DecodeString(2728)];
+                                // A value counts as usable when it is non-blank after trimming and
+                                // its first untrimmed character is not 0x1F.
+                                if (((obj2 != null) && (obj2.ToString().Trim() != string.Empty)) && (obj2.ToString()[0] != Convert.ToChar(0x1f)))
+                                {
+                                    LegacyText3 = obj2.ToString().Trim();
+                                    return LegacyText3;
+                                }
+                            }
+                            list.Add(enumerator2[DecodingProvider.DecodeString(2674)].ToString());
+                        }
+                    }
+                }
+                // This is reached only when no first-pass object had a usable value. If the list
+                // is empty, nothing matches and empty is returned.
+                WmiSearcher searcher2 = new WmiSearcher(DecodingProvider.DecodeString(2756));
+                QueryItems items = searcher2.Get();
+                foreach (string str2 in list)
+                {
+                    foreach (WmiObject enumerator3 in items)
+                    {
+                        if ((enumerator3[DecodingProvider.DecodeString(2826)] != null) &&
+                            (enumerator3[DecodingProvider.DecodeString(2826)].ToString() == str2) &&
+                            (enumerator3[DecodingProvider.DecodeString(2728)] != null))
+                        {
+                            object obj3 = enumerator3[DecodingProvider.DecodeString(2728)];
+                            if (((obj3 == null) || (obj3.ToString() == string.Empty)) || (obj3.ToString()[0] == Convert.ToChar(0x1f)))
+                            {
+                                // An unusable match ends the search for this key only; the loop
+                                // then tries the next collected key.
+                                break;
+                            }
+                            // Unlike the first pass, this value also has the decoded substring
+                            // removed.
+                            LegacyText3 = obj3.ToString().Trim().Replace(DecodingProvider.DecodeString(1700), "");
+                            return LegacyText3;
+                        }
+                    }
+                }
+            }
+            catch
+            {
+                LegacyText3 = "";
+            }
+            return "";
+        }
+
+        /// <summary>
+        /// Uses the same two-pass lookup as GetProcessorId, but also excludes objects whose
+        /// upper-cased property contains either of two markers. BuildFingerprint calls this when
+        /// useSerialNumber is set.
+        /// </summary>
+        private static string GetSerialNumber()
+        {
+            if (LegacyFlag4)
+            {
+                return LegacyText4;
+            }
+            LegacyFlag4 = true;
+            try
+            {
+                ArrayList list = new ArrayList();
+                WmiSearcher searcher1 = new WmiSearcher(DecodingProvider.DecodeString(2612));
+                foreach (WmiObject enumerator2 in searcher1.Get())
+                {
+                    if ((enumerator2[DecodingProvider.DecodeString(2674)] != null) &&
+                        (enumerator2[DecodingProvider.DecodeString(2560)] != null) &&
+                        (enumerator2[DecodingProvider.DecodeString(2560)].ToString() != DecodingProvider.DecodeString(2590)) &&
+                        (enumerator2[DecodingProvider.DecodeString(2560)].ToString() != DecodingProvider.DecodeString(2600)))
+                    {
+                        bool include = true;
+                        if (enumerator2[DecodingProvider.DecodeString(2516)] != null &&
+                            enumerator2[DecodingProvider.DecodeString(2516)].ToString() == DecodingProvider.DecodeString(2694))
+                        {
+                            include = false;
+                        }
+                        // This check runs only when the object is still included and the property
+                        // is present, so a null property never reaches ToUpper.
+                        if (include && enumerator2[DecodingProvider.DecodeString(2516)] != null)
+                        {
+                            string upper = enumerator2[DecodingProvider.DecodeString(2516)].ToString().ToUpper();
+                            if (upper.IndexOf(DecodingProvider.DecodeString(2836)) >= 0 || upper.IndexOf(DecodingProvider.DecodeString(2860)) >= 0)
+                            {
+                                include = false;
+                            }
+                        }
+                        if (include)
+                        {
+                            if (enumerator2[DecodingProvider.DecodeString(2728)] != null)
+                            {
+                                object obj2 = enumerator2[DecodingProvider.DecodeString(2728)];
+                                if (((obj2 != null) && (obj2.ToString().Trim() != string.Empty)) && (obj2.ToString()[0] != Convert.ToChar(0x1f)))
+                                {
+                                    LegacyText4 = obj2.ToString().Trim();
+                                    return LegacyText4;
+                                }
+                            }
+                            list.Add(enumerator2[DecodingProvider.DecodeString(2674)].ToString());
+                        }
+                    }
+                }
+                WmiSearcher searcher2 = new WmiSearcher(DecodingProvider.DecodeString(2756));
+                QueryItems items = searcher2.Get();
+                foreach (string str2 in list)
+                {
+                    foreach (WmiObject enumerator3 in items)
+                    {
+                        if ((enumerator3[DecodingProvider.DecodeString(2826)] != null) &&
+                            (enumerator3[DecodingProvider.DecodeString(2826)].ToString() == str2) &&
+                            (enumerator3[DecodingProvider.DecodeString(2728)] != null))
+                        {
+                            object obj3 = enumerator3[DecodingProvider.DecodeString(2728)];
+                            if (((obj3 == null) || (obj3.ToString() == string.Empty)) || (obj3.ToString()[0] == Convert.ToChar(0x1f)))
+                            {
+                                break;
+                            }
+                            LegacyText4 = obj3.ToString().Trim().Replace(DecodingProvider.DecodeString(1700), "");
+                            return LegacyText4;
+                        }
+                    }
+                }
+            }
+            catch
+            {
+                LegacyText4 = "";
+            }
+            return "";
+        }
+
+        /// <summary>
+        /// The value is cached after the first call. If the disk read throws, a fixed decoded value
+        /// is used instead, so every machine where the read fails gets the same value.
+        /// </summary>
+        private static string GetMachineId()
+        {
+            if (LegacyFlag5)
+            {
+                return LegacyText5;
+            }
+            LegacyFlag5 = true;
+            try
+            {
+                LegacyText5 = DiskSerialReader.GetDiskSerial();
+            }
+            catch
+            {
+                LegacyText5 = DecodingProvider.DecodeString(2882);
+            }
+            return LegacyText5;
+        }
+    }
+}
