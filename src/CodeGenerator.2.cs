@@ -4,6 +4,17 @@ namespace Licensing
     {
         internal partial class HostIdentity
         {
+            private static bool initialized;
+            private static string primaryMacKey;
+            private static string requiredThirdSegment;
+            private static System.Collections.ArrayList allowedSecondSegments;
+            internal static System.Collections.ArrayList allowedFourthSegments;
+            private static string CachedKey;
+            private static bool EnableFirstCheck;
+            private static bool EnableSecondCheck;
+            private static bool EnableThirdCheck;
+            private static bool EnableFourthCheck;
+
             public static void CollectIdentifiers()
             {
                 if (initialized)
@@ -11,11 +22,11 @@ namespace Licensing
                     return;
                 }
                 initialized = true;
-                byte[] fallbackHash = StringDecoder.DecodingProvider.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CodeGenerator.GetFallbackValue()));
+                byte[] fallbackHash = StringDecoder.DecodingProvider.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CodeGenerator.GetMachineId()));
                 primaryMacKey = fallbackHash[3].ToString(StringDecoder.DecodingProvider.Decode(1098381737 ^ 1098379481));
                 primaryMacKey += fallbackHash[11].ToString(StringDecoder.DecodingProvider.Decode(1005180274 ^ 1005181954));
                 primaryMacKey = primaryMacKey.ToUpper();
-                byte[] extendedHash = StringDecoder.DecodingProvider.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CodeGenerator.GetExtendedValue()));
+                byte[] extendedHash = StringDecoder.DecodingProvider.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CodeGenerator.GetProcessorId()));
                 requiredThirdSegment = extendedHash[3].ToString(StringDecoder.DecodingProvider.Decode(1098381737 ^ 1098379481));
                 requiredThirdSegment += extendedHash[11].ToString(StringDecoder.DecodingProvider.Decode(1005180274 ^ 1005181954));
                 requiredThirdSegment = requiredThirdSegment.ToUpper();
@@ -70,7 +81,7 @@ namespace Licensing
                 }
                 try
                 {
-                    byte[] firstHash = StringDecoder.DecodingProvider.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CodeGenerator.GetFirstNamedValue()));
+                    byte[] firstHash = StringDecoder.DecodingProvider.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CodeGenerator.GetDeviceName()));
                     string firstSegment = firstHash[3].ToString(StringDecoder.DecodingProvider.Decode(~1692473434 ^ -1692471595));
                     firstSegment += firstHash[11].ToString(StringDecoder.DecodingProvider.Decode(-1513356754 ^ -1513354402));
                     firstSegment = firstSegment.ToUpper();
@@ -168,7 +179,7 @@ namespace Licensing
                 }
                 try
                 {
-                    string key = CodeGenerator.BuildHardwareString(true, true, true, false);
+                    string key = CodeGenerator.BuildFingerprint(true, true, true, false);
                     byte[] keyHash = CodeGenerator.GetHashBytes(key);
                     CodeGenerator.Crc32.InitializeDefaultTable();
                     byte[] keyCrc = CodeGenerator.Crc32.ComputeAsciiCrc(key);
@@ -220,6 +231,13 @@ namespace Licensing
             private BigNumber ExponentModQ;
             private BigNumber CrtCoefficient;
             private BigNumber privateExponent;
+
+            static PkcsRsaProvider()
+            {
+                // The DER prefix of an MD5 DigestInfo, with byte 13 zeroed: VerifyPkcs1Block checks
+                // that byte for 5 and zeroes it before comparing.
+                digestInfoPrefix = new byte[] { 0x30, 0x20, 0x30, 0x0C, 0x06, 0x08, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x02, 0x00, 0x05, 0x00, 0x04, 0x10 };
+            }
 
             public PkcsRsaProvider()
             {
@@ -447,6 +465,16 @@ namespace Licensing
                 modulus = publicExponent = primeP = primeQ = ExponentModP = ExponentModQ = CrtCoefficient = null;
             }
 
+            private static bool TryReadElement(System.Xml.XmlTextReader reader, string name, string elementName, ref BigNumber target)
+            {
+                if (name != elementName)
+                {
+                    return false;
+                }
+                target = new BigNumber(System.Convert.FromBase64String(reader.ReadString()));
+                return true;
+            }
+
             private bool BytesEqualAt(byte[] first, int firstOffset, byte[] second, int secondOffset, int count)
             {
                 for (int i = 0; i < count; i++)
@@ -474,6 +502,44 @@ namespace Licensing
                 }
                 System.Array.Copy(data, 0, padded, padding, dataLength);
                 return padded;
+            }
+        }
+
+        /// <summary>
+        /// An unsigned big integer read from and written to big-endian bytes.
+        /// </summary>
+        internal sealed class BigNumber
+        {
+            private readonly System.Numerics.BigInteger value;
+
+            public BigNumber(byte[] data)
+            {
+                value = new System.Numerics.BigInteger(data, true, true);
+            }
+
+            private BigNumber(System.Numerics.BigInteger value)
+            {
+                this.value = value;
+            }
+
+            public byte[] GetBytes()
+            {
+                return value.ToByteArray(true, true);
+            }
+
+            public BigNumber ModPow(BigNumber exponent, BigNumber modulus)
+            {
+                return new BigNumber(System.Numerics.BigInteger.ModPow(value, exponent.value, modulus.value));
+            }
+
+            public static bool operator >=(BigNumber left, BigNumber right)
+            {
+                return left.value >= right.value;
+            }
+
+            public static bool operator <=(BigNumber left, BigNumber right)
+            {
+                return left.value <= right.value;
             }
         }
     }

@@ -84,6 +84,15 @@ namespace Licensing
 				// loop throws.
 				return Decode(-2100553004 ^ -2100554378);
 			}
+
+			[DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
+			private static extern IntPtr CreateFile(string fileName, uint desiredAccess, uint shareMode, IntPtr securityAttributes, uint creationDisposition, uint flagsAndAttributes, IntPtr templateFile);
+
+			[DllImport("kernel32.dll", SetLastError = true)]
+			private static extern bool DeviceIoControl(IntPtr device, uint controlCode, IntPtr inBuffer, uint inBufferSize, IntPtr outBuffer, uint outBufferSize, ref uint bytesReturned, IntPtr overlapped);
+
+			[DllImport("kernel32.dll", SetLastError = true)]
+			private static extern bool CloseHandle(IntPtr handle);
 		}
 
 		internal sealed class HardwareFingerprint
@@ -611,6 +620,23 @@ namespace Licensing
 				this.comments = new ArrayList();
 			}
 
+			/// <summary>
+			/// The stream stays open and remains its caller's.
+			/// </summary>
+			public ExportBuilder(Stream stream) : this(new StreamReader(stream))
+			{
+			}
+
+			public ExportBuilder(string path)
+			{
+				this.sections = new CodeGenerator.SectionCollection();
+				this.comments = new ArrayList();
+				using (StreamReader streamReader = new StreamReader(path))
+				{
+					this.ParseFrom(this.CreateReader(streamReader, CodeGenerator.IniParseOptions.Standard));
+				}
+			}
+
 			public CodeGenerator.SectionCollection GetSections()
 			{
 				return this.sections;
@@ -679,7 +705,7 @@ namespace Licensing
 					case CodeGenerator.IniEntryKind.Section:
 						inSection = true;
 						// A repeated section name replaces the earlier section and drops its keys.
-						if (this.sections.Get(reader.Name) != null)
+						if (this.sections.Find(reader.Name) != null)
 						{
 							this.sections.Remove(reader.Name);
 						}
@@ -818,6 +844,14 @@ namespace Licensing
 		[CodeGenerator.MarkerAttribute(9223372036854775908UL)]
 		internal partial class IniEntry
 		{
+			public IniEntry(string name, string value, CodeGenerator.IniEntryKind kind, string comment)
+			{
+				this.name = name;
+				this.value = value;
+				this.kind = kind;
+				this.comment = comment;
+			}
+
 			public CodeGenerator.IniEntryKind GetKind()
 			{
 				return this.kind;
@@ -863,6 +897,372 @@ namespace Licensing
 			private string value;
 
 			private string comment;
+		}
+
+		internal enum IniEntryKind
+		{
+			Section,
+			Key,
+			Comment
+		}
+
+		internal enum IniParseOptions
+		{
+			Standard,
+			ColonDelimited,
+			KeysWithoutValues
+		}
+
+		internal sealed class IniSection
+		{
+			public IniSection(string name, string comment)
+			{
+				this.name = name;
+				this.comment = comment;
+				this.items = new ArrayList();
+			}
+
+			public string Name
+			{
+				get
+				{
+					return this.name;
+				}
+			}
+
+			public string GetComment()
+			{
+				return this.comment;
+			}
+
+			public int GetItemCount()
+			{
+				return this.items.Count;
+			}
+
+			public CodeGenerator.IniEntry GetItem(int index)
+			{
+				return (CodeGenerator.IniEntry)this.items[index];
+			}
+
+			public void AddComment(string text)
+			{
+				this.items.Add(new CodeGenerator.IniEntry(null, null, CodeGenerator.IniEntryKind.Comment, text));
+			}
+
+			/// <summary>
+			/// A key that is set again keeps its place and takes the new value and comment.
+			/// </summary>
+			public void SetKey(string name, string value, string comment)
+			{
+				CodeGenerator.IniEntry entry = this.FindKey(name);
+				if (entry == null)
+				{
+					this.items.Add(new CodeGenerator.IniEntry(name, value, CodeGenerator.IniEntryKind.Key, comment));
+					return;
+				}
+				entry.SetValue(value);
+				entry.SetComment(comment);
+			}
+
+			/// <summary>
+			/// A missing key gives null.
+			/// </summary>
+			public string GetValue(string key)
+			{
+				CodeGenerator.IniEntry entry = this.FindKey(key);
+				if (entry == null)
+				{
+					return null;
+				}
+				return entry.GetValue();
+			}
+
+			private CodeGenerator.IniEntry FindKey(string key)
+			{
+				foreach (CodeGenerator.IniEntry entry in this.items)
+				{
+					if (entry.GetKind() == CodeGenerator.IniEntryKind.Key && entry.Name == key)
+					{
+						return entry;
+					}
+				}
+				return null;
+			}
+
+			private string name;
+
+			private string comment;
+
+			private ArrayList items;
+		}
+
+		internal sealed class SectionCollection
+		{
+			public int Count
+			{
+				get
+				{
+					return this.sections.Count;
+				}
+			}
+
+			public CodeGenerator.IniSection GetAt(int index)
+			{
+				return (CodeGenerator.IniSection)this.sections[index];
+			}
+
+			public void Add(CodeGenerator.IniSection section)
+			{
+				this.sections.Add(section);
+			}
+
+			public void Remove(string name)
+			{
+				this.sections.Remove(this.Find(name));
+			}
+
+			/// <summary>
+			/// A missing name gives null.
+			/// </summary>
+			public CodeGenerator.IniSection Find(string name)
+			{
+				foreach (CodeGenerator.IniSection section in this.sections)
+				{
+					if (section.Name == name)
+					{
+						return section;
+					}
+				}
+				return null;
+			}
+
+			private ArrayList sections = new ArrayList();
+		}
+
+		/// <summary>
+		/// Reads INI text one entry at a time: blank lines are skipped, a line starting with ';' or
+		/// '#' is a comment, "[name]" is a section and "name = value" is a key, each optionally
+		/// followed by "; comment".
+		/// </summary>
+		internal sealed class IniReader
+		{
+			public IniReader(TextReader textReader)
+			{
+				this.textReader = textReader;
+				this.ignoreComments = true;
+				this.acceptCommentAfterKey = true;
+				this.assignDelimiters = new char[]
+				{
+					'='
+				};
+			}
+
+			public bool Read()
+			{
+				while (this.textReader != null)
+				{
+					string line = this.textReader.ReadLine();
+					if (line == null)
+					{
+						this.Close();
+						break;
+					}
+					this.lineNumber++;
+					string text = line.Trim();
+					if (text.Length == 0)
+					{
+						continue;
+					}
+					this.columnNumber = line.IndexOf(text[0]) + 1;
+					this.name = null;
+					this.value = null;
+					this.comment = null;
+					if (text[0] == ';' || text[0] == '#')
+					{
+						if (this.ignoreComments)
+						{
+							continue;
+						}
+						this.kind = CodeGenerator.IniEntryKind.Comment;
+						this.comment = text.Substring(1).Trim();
+						return true;
+					}
+					if (text[0] == '[')
+					{
+						int end = text.IndexOf(']');
+						if (end < 0)
+						{
+							throw new CodeGenerator.ParseException(this, "Section line without ']'.");
+						}
+						this.kind = CodeGenerator.IniEntryKind.Section;
+						this.name = text.Substring(1, end - 1).Trim();
+						this.comment = CodeGenerator.IniReader.ReadComment(text.Substring(end + 1));
+						return true;
+					}
+					this.kind = CodeGenerator.IniEntryKind.Key;
+					int delimiter = text.IndexOfAny(this.assignDelimiters);
+					if (delimiter < 0)
+					{
+						if (!this.acceptNoAssignmentOperator)
+						{
+							throw new CodeGenerator.ParseException(this, "Key line without an assignment.");
+						}
+						this.name = text;
+						this.value = "";
+						return true;
+					}
+					this.name = text.Substring(0, delimiter).Trim();
+					this.value = text.Substring(delimiter + 1);
+					int commentStart = this.acceptCommentAfterKey ? this.value.IndexOf(';') : -1;
+					if (commentStart >= 0)
+					{
+						this.comment = CodeGenerator.IniReader.ReadComment(this.value.Substring(commentStart));
+						this.value = this.value.Substring(0, commentStart);
+					}
+					this.value = this.value.Trim();
+					return true;
+				}
+				return false;
+			}
+
+			private static string ReadComment(string text)
+			{
+				text = text.Trim();
+				if (text.Length == 0 || text[0] != ';')
+				{
+					return null;
+				}
+				return text.Substring(1).Trim();
+			}
+
+			public CodeGenerator.IniEntryKind GetEntryKind()
+			{
+				return this.kind;
+			}
+
+			public string Name
+			{
+				get
+				{
+					return this.name;
+				}
+			}
+
+			public string GetValue()
+			{
+				return this.value;
+			}
+
+			public string GetComment()
+			{
+				return this.comment;
+			}
+
+			public int GetLineNumber()
+			{
+				return this.lineNumber;
+			}
+
+			public int GetColumnNumber()
+			{
+				return this.columnNumber;
+			}
+
+			/// <summary>
+			/// Ends the reading; the TextReader stays open and remains its caller's.
+			/// </summary>
+			public void Close()
+			{
+				this.textReader = null;
+			}
+
+			public void SetIgnoreComments(bool value)
+			{
+				this.ignoreComments = value;
+			}
+
+			public void SetAcceptCommentAfterKey(bool value)
+			{
+				this.acceptCommentAfterKey = value;
+			}
+
+			public void SetAssignDelimiters(char[] value)
+			{
+				this.assignDelimiters = value;
+			}
+
+			public void SetAcceptNoAssignmentOperator(bool value)
+			{
+				this.acceptNoAssignmentOperator = value;
+			}
+
+			private TextReader textReader;
+
+			private bool ignoreComments;
+
+			private bool acceptCommentAfterKey;
+
+			private char[] assignDelimiters;
+
+			private bool acceptNoAssignmentOperator;
+
+			private CodeGenerator.IniEntryKind kind;
+
+			private string name;
+
+			private string value;
+
+			private string comment;
+
+			private int lineNumber;
+
+			private int columnNumber;
+		}
+
+		/// <summary>
+		/// Writes the lines that IniReader reads back, with a comment only where there is one.
+		/// </summary>
+		internal sealed class IndentedWriter
+		{
+			public IndentedWriter(TextWriter textWriter)
+			{
+				this.textWriter = textWriter;
+			}
+
+			public void WriteComment(string text)
+			{
+				this.textWriter.WriteLine("; " + text);
+			}
+
+			public void WriteSection(string name, string comment)
+			{
+				this.textWriter.WriteLine("[" + name + "]" + CodeGenerator.IndentedWriter.FormatComment(comment));
+			}
+
+			public void WriteKey(string name, string value, string comment)
+			{
+				this.textWriter.WriteLine(name + " = " + value + CodeGenerator.IndentedWriter.FormatComment(comment));
+			}
+
+			/// <summary>
+			/// Flushes; the TextWriter stays open and remains its caller's.
+			/// </summary>
+			public void Close()
+			{
+				this.textWriter.Flush();
+			}
+
+			private static string FormatComment(string comment)
+			{
+				if (string.IsNullOrEmpty(comment))
+				{
+					return "";
+				}
+				return " ; " + comment;
+			}
+
+			private TextWriter textWriter;
 		}
 	}
 }

@@ -1,6 +1,10 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.IO.Compression;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
 namespace Licensing
 {
     internal sealed partial class CodeGenerator
@@ -394,6 +398,101 @@ namespace Licensing
                 if (this.LicenseText.Length > 0)
                     this.LicenseText = this.DecodeField(path, this.LicenseText);
             }
+        }
+
+        internal sealed partial class GenerationOptions
+        {
+            public bool IsModified { get; set; }
+            public bool IsValid { get; set; }
+            public bool RequiresActivation { get; set; }
+            public bool AllowOffline { get; set; }
+            public bool AllowTrial { get; set; }
+            public bool AutoSave { get; set; }
+            public bool AutoRecover { get; set; }
+            public bool IsFloating { get; set; }
+            public bool ShowPreview { get; set; }
+            public bool HasIcon { get; set; }
+            public bool IsEncrypted { get; set; }
+            public DateTime ActivationDate { get; set; }
+            public int SchemaVersion { get; set; }
+            public int IndentWidth { get; set; }
+            public int GracePeriodDays { get; set; }
+            public string Comment { get; set; }
+            public LicenseEnums.IStyleProvider DefaultStyle { get; set; }
+            public CodeGenerator.ExportBuilder EmbeddedLicense { get; set; }
+            public CodeGenerator.HardwareFingerprint Fingerprint { get; set; } = new CodeGenerator.HardwareFingerprint();
+            public string Notes { get; set; } = "";
+            public string LicenseeName { get; set; } = "";
+            public string LicenseeEmail { get; set; } = "";
+            public string Header { get; set; } = "";
+            public string AuthorName { get; set; } = "";
+            public string LicenseText { get; set; } = "";
+
+            internal byte[] irowF06Uq5e;
+            internal Hashtable f87wFlilMwe = new Hashtable();
+
+            /// <summary>
+            /// Reads the settings, then the text fields from the same section. A missing key gives
+            /// an empty field.
+            /// </summary>
+            private void LoadLicenseSettings(CodeGenerator.ExportBuilder builder) {
+                this.ReadSettings(builder);
+                CodeGenerator.IniSection section = builder.GetSections().Find(StringDecoder.DecodingProvider.Decode(183762857 ^ 183748613));
+                this.Notes = section.GetValue("Notes") ?? "";
+                this.LicenseeName = section.GetValue("LicenseeName") ?? "";
+                this.LicenseeEmail = section.GetValue("LicenseeEmail") ?? "";
+                this.Header = section.GetValue("Header") ?? "";
+                this.AuthorName = section.GetValue("AuthorName") ?? "";
+                this.LicenseText = section.GetValue("LicenseText") ?? "";
+            }
+
+            /// <summary>
+            /// A licence file keeps its text fields as Base64 of TripleDES (ECB) whose key is the
+            /// digest of the file's name.
+            /// </summary>
+            private string DecodeField(string path, string value) {
+                byte[] data = Convert.FromBase64String(value);
+                using (TripleDES des = TripleDES.Create()) {
+                    des.Key = StringDecoder.DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(Path.GetFileName(path)));
+                    des.Mode = CipherMode.ECB;
+                    des.Padding = PaddingMode.PKCS7;
+                    using (ICryptoTransform decryptor = des.CreateDecryptor())
+                        return Encoding.Unicode.GetString(decryptor.TransformFinalBlock(data, 0, data.Length));
+                }
+            }
+        }
+
+        internal static class LicenseEnums
+        {
+            public enum IStyleProvider
+            {
+                Trial_Days
+            }
+        }
+
+        /// <summary>
+        /// Returns the gzip-decompressed bytes of the stream; with fromStart set, it is read from
+        /// its beginning.
+        /// </summary>
+        public byte[] Decompress(Stream stream, bool fromStart) {
+            if (fromStart)
+                stream.Position = 0L;
+            using (GZipStream gzip = new GZipStream(stream, CompressionMode.Decompress, true))
+            using (MemoryStream output = new MemoryStream()) {
+                gzip.CopyTo(output);
+                return output.ToArray();
+            }
+        }
+
+        private enum ModuleInfo {
+            StorageDeviceProperty = 0
+        }
+
+        private enum StorageQueryType {
+            PropertyStandardQuery = 0
+        }
+
+        private enum SessionKey {
         }
 
         /// <summary>

@@ -1,14 +1,27 @@
 using System;
 using System.Collections;
+using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.Text;
-using Management;
+using Management.Wmi;
 using StringDecoder;
 
 namespace Licensing
 {
     internal sealed partial class CodeGenerator
     {
+        // Fields: the hardware reads below cache their value here on the first call.
+        private static bool LegacyFlag1;
+        private static bool LegacyFlag2;
+        private static bool LegacyFlag3;
+        private static bool LegacyFlag4;
+        private static bool LegacyFlag5;
+        private static string LegacyText1 = "";
+        private static string LegacyText2 = "";
+        private static string LegacyText3 = "";
+        private static string LegacyText4 = "";
+        private static string LegacyText5 = "";
+
         // Methods
         internal static string BuildFingerprint(bool useFallbackValue, bool useUpperValue,
             bool useExtendedValue, bool useSerialNumber)
@@ -27,7 +40,7 @@ namespace Licensing
             {
                 // Text is hashed as UTF-16 (Encoding.Unicode), so a stored code only matches while
                 // this encoding and these byte positions stay the same.
-                data = DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(GetFallbackValue()));
+                data = DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(GetMachineId()));
                 // Byte positions go up to 15, so the digest must be at least 16 bytes long.
                 result += data[3].ToString(DecodingProvider.DecodeString(2416));
                 result = result + data[11].ToString(DecodingProvider.DecodeString(2416)) + DecodingProvider.DecodeString(1522);
@@ -42,7 +55,7 @@ namespace Licensing
             byte[] buffer2;
             if (useUpperValue)
             {
-                buffer2 = DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(GetUpperValue()));
+                buffer2 = DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(SystemInfo.GetPrimaryMacAddress()));
                 result += buffer2[3].ToString(DecodingProvider.DecodeString(2416));
                 result = result + buffer2[11].ToString(DecodingProvider.DecodeString(2416)) + DecodingProvider.DecodeString(1522);
             }
@@ -58,7 +71,7 @@ namespace Licensing
             byte[] buffer3;
             if (useExtendedValue)
             {
-                buffer3 = DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(GetExtendedValue()));
+                buffer3 = DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(GetProcessorId()));
                 result += buffer3[3].ToString(DecodingProvider.DecodeString(2416));
                 result = result + buffer3[11].ToString(DecodingProvider.DecodeString(2416)) + DecodingProvider.DecodeString(1522);
             }
@@ -428,6 +441,30 @@ namespace Licensing
                 LegacyText5 = DecodingProvider.DecodeString(2882);
             }
             return LegacyText5;
+        }
+
+        private static byte[] GetHashBytes(string text)
+        {
+            return DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(text));
+        }
+
+        internal static class SystemInfo
+        {
+            /// <summary>
+            /// The physical address of the first network interface that is up and not loopback, as
+            /// 12 upper-case hex digits, or empty where there is none.
+            /// </summary>
+            internal static string GetPrimaryMacAddress()
+            {
+                foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())
+                {
+                    if (adapter.OperationalStatus == OperationalStatus.Up && adapter.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                    {
+                        return adapter.GetPhysicalAddress().ToString();
+                    }
+                }
+                return "";
+            }
         }
     }
 }
