@@ -627,10 +627,8 @@ namespace Licensing
 			{
 			}
 
-			public ExportBuilder(string path)
+			public ExportBuilder(string path) : this()
 			{
-				this.sections = new CodeGenerator.SectionCollection();
-				this.comments = new ArrayList();
 				using (StreamReader streamReader = new StreamReader(path))
 				{
 					this.ParseFrom(this.CreateReader(streamReader, CodeGenerator.IniParseOptions.Standard));
