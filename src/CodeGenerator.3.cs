@@ -711,8 +711,11 @@ namespace Licensing
 						this.sections.Add(section);
 						break;
 					case CodeGenerator.IniEntryKind.Key:
-						// Keys must follow a section header, because section is null until one is
-						// read.
+						// Keys must follow a section header; one before it is a malformed line.
+						if (section == null)
+						{
+							throw new CodeGenerator.ParseException(reader, "Key line before any section.");
+						}
 						section.SetKey(reader.Name, reader.GetValue(), reader.GetComment());
 						break;
 					}
