@@ -50,8 +50,8 @@ namespace Licensing
                 }
                 try
                 {
-                    Management.Wmi.WmiSearcher adapterSearcher = new Management.Wmi.WmiSearcher(StringDecoder.DecodingProvider.Decode(~-123689609 ^ 123687272));
-                    foreach (Management.Wmi.WmiObject adapter in adapterSearcher.Get())
+                    System.Management.ManagementObjectSearcher adapterSearcher = new System.Management.ManagementObjectSearcher(StringDecoder.DecodingProvider.Decode(~-123689609 ^ 123687272));
+                    foreach (System.Management.ManagementObject adapter in adapterSearcher.Get())
                     {
                         try
                         {
@@ -107,8 +107,8 @@ namespace Licensing
                     }
                     try
                     {
-                        Management.Wmi.WmiSearcher diskSearcher = new Management.Wmi.WmiSearcher(StringDecoder.DecodingProvider.Decode(183762857 ^ 183760285));
-                        foreach (Management.Wmi.WmiObject disk in diskSearcher.Get())
+                        System.Management.ManagementObjectSearcher diskSearcher = new System.Management.ManagementObjectSearcher(StringDecoder.DecodingProvider.Decode(183762857 ^ 183760285));
+                        foreach (System.Management.ManagementObject disk in diskSearcher.Get())
                         {
                             if (disk[StringDecoder.DecodingProvider.Decode(~545179805 ^ -545178352)] != null && disk[StringDecoder.DecodingProvider.Decode(-2006637485 ^ -320600439 ^ 1686186202)] != null && disk[StringDecoder.DecodingProvider.Decode(~-791213396 ^ 791215955)].ToString() != StringDecoder.DecodingProvider.Decode(1663844630 ^ 1663847176) && disk[StringDecoder.DecodingProvider.Decode(-2100553004 ^ -2100555564)].ToString() != StringDecoder.DecodingProvider.Decode(293522717 ^ 293521205))
                             {
@@ -138,8 +138,8 @@ namespace Licensing
                                 }
                             }
                         }
-                        Management.Wmi.WmiSearcher volumeSearcher = new Management.Wmi.WmiSearcher(StringDecoder.DecodingProvider.Decode(~-1330216385 ^ 1330214660));
-                        foreach (Management.Wmi.WmiObject volume in volumeSearcher.Get())
+                        System.Management.ManagementObjectSearcher volumeSearcher = new System.Management.ManagementObjectSearcher(StringDecoder.DecodingProvider.Decode(~-1330216385 ^ 1330214660));
+                        foreach (System.Management.ManagementObject volume in volumeSearcher.Get())
                         {
                             if (volume[StringDecoder.DecodingProvider.Decode(unchecked(910089473 - -1120617694) ^ 2030709623)] != null)
                             {

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.Text;
-using Management.Wmi;
+using System.Management;
 using StringDecoder;
 
 namespace Licensing
@@ -119,36 +119,36 @@ namespace Licensing
             try
             {
                 string str = string.Empty;
-                WmiSearcher searcher = new WmiSearcher(DecodingProvider.DecodeString(2438));
-                foreach (WmiObject item in searcher.Get())
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher(DecodingProvider.DecodeString(2438));
+                foreach (ManagementObject item in searcher.Get())
                 {
                     // An exception on one object skips only that object, and the scan carries on.
                     try
                     {
                         // The filters below clear str so the loop moves on. The loop only breaks
                         // on a value that passed all of them.
-                        if ((str == string.Empty) && (item.GetProperties()[DecodingProvider.DecodeString(2472)] != null) &&
-                            (item.GetProperties()[DecodingProvider.DecodeString(2472)].GetValue() != null))
+                        if ((str == string.Empty) && (item.Properties[DecodingProvider.DecodeString(2472)] != null) &&
+                            (item.Properties[DecodingProvider.DecodeString(2472)].Value != null))
                         {
-                            str = item.GetProperties()[DecodingProvider.DecodeString(2472)].GetValue().ToString();
+                            str = item.Properties[DecodingProvider.DecodeString(2472)].Value.ToString();
                             if ((str.Length > 0) && (str.IndexOf(DecodingProvider.DecodeString(2498)) >= 0))
                             {
                                 str = "";
                             }
-                            if ((item.GetProperties()[DecodingProvider.DecodeString(2516)] != null) &&
-                                (item.GetProperties()[DecodingProvider.DecodeString(2516)].GetValue() != null) &&
-                                (item.GetProperties()[DecodingProvider.DecodeString(2516)].GetValue().ToString().ToUpper().IndexOf(DecodingProvider.DecodeString(2538)) >= 0))
+                            if ((item.Properties[DecodingProvider.DecodeString(2516)] != null) &&
+                                (item.Properties[DecodingProvider.DecodeString(2516)].Value != null) &&
+                                (item.Properties[DecodingProvider.DecodeString(2516)].Value.ToString().ToUpper().IndexOf(DecodingProvider.DecodeString(2538)) >= 0))
                             {
                                 str = "";
                             }
-                            if ((item.GetProperties()[DecodingProvider.DecodeString(2560)] != null) &&
-                                (item.GetProperties()[DecodingProvider.DecodeString(2560)].GetValue() != null))
+                            if ((item.Properties[DecodingProvider.DecodeString(2560)] != null) &&
+                                (item.Properties[DecodingProvider.DecodeString(2560)].Value != null))
                             {
-                                if (item.GetProperties()[DecodingProvider.DecodeString(2560)].GetValue().ToString() == DecodingProvider.DecodeString(2590))
+                                if (item.Properties[DecodingProvider.DecodeString(2560)].Value.ToString() == DecodingProvider.DecodeString(2590))
                                 {
                                     str = "";
                                 }
-                                if (item.GetProperties()[DecodingProvider.DecodeString(2560)].GetValue().ToString() == DecodingProvider.DecodeString(2600))
+                                if (item.Properties[DecodingProvider.DecodeString(2560)].Value.ToString() == DecodingProvider.DecodeString(2600))
                                 {
                                     str = "";
                                 }
@@ -201,27 +201,27 @@ namespace Licensing
             try
             {
                 string str = string.Empty;
-                WmiSearcher searcher = new WmiSearcher(DecodingProvider.DecodeString(2438));
-                foreach (WmiObject item in searcher.Get())
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher(DecodingProvider.DecodeString(2438));
+                foreach (ManagementObject item in searcher.Get())
                 {
                     try
                     {
-                        if ((str == string.Empty) && (item.GetProperties()[DecodingProvider.DecodeString(2472)] != null) &&
-                            (item.GetProperties()[DecodingProvider.DecodeString(2472)].GetValue() != null))
+                        if ((str == string.Empty) && (item.Properties[DecodingProvider.DecodeString(2472)] != null) &&
+                            (item.Properties[DecodingProvider.DecodeString(2472)].Value != null))
                         {
-                            str = item.GetProperties()[DecodingProvider.DecodeString(2472)].GetValue().ToString();
+                            str = item.Properties[DecodingProvider.DecodeString(2472)].Value.ToString();
                             if ((str.Length > 0) && (str.IndexOf(DecodingProvider.DecodeString(2498)) >= 0))
                             {
                                 str = "";
                             }
-                            if ((item.GetProperties()[DecodingProvider.DecodeString(2560)] != null) &&
-                                (item.GetProperties()[DecodingProvider.DecodeString(2560)].GetValue() != null))
+                            if ((item.Properties[DecodingProvider.DecodeString(2560)] != null) &&
+                                (item.Properties[DecodingProvider.DecodeString(2560)].Value != null))
                             {
-                                if (item.GetProperties()[DecodingProvider.DecodeString(2560)].GetValue().ToString() == DecodingProvider.DecodeString(2590))
+                                if (item.Properties[DecodingProvider.DecodeString(2560)].Value.ToString() == DecodingProvider.DecodeString(2590))
                                 {
                                     str = "";
                                 }
-                                if (item.GetProperties()[DecodingProvider.DecodeString(2560)].GetValue().ToString() == DecodingProvider.DecodeString(2600))
+                                if (item.Properties[DecodingProvider.DecodeString(2560)].Value.ToString() == DecodingProvider.DecodeString(2600))
                                 {
                                     str = "";
                                 }
@@ -274,8 +274,8 @@ namespace Licensing
             try
             {
                 ArrayList list = new ArrayList();
-                WmiSearcher searcher1 = new WmiSearcher(DecodingProvider.DecodeString(2612));
-                foreach (WmiObject enumerator2 in searcher1.Get())
+                ManagementObjectSearcher searcher1 = new ManagementObjectSearcher(DecodingProvider.DecodeString(2612));
+                foreach (ManagementObject enumerator2 in searcher1.Get())
                 {
                     if (enumerator2[DecodingProvider.DecodeString(2674)] != null &&
                         enumerator2[DecodingProvider.DecodeString(2560)] != null &&
@@ -307,11 +307,11 @@ namespace Licensing
                 }
                 // This is reached only when no first-pass object had a usable value. If the list
                 // is empty, nothing matches and empty is returned.
-                WmiSearcher searcher2 = new WmiSearcher(DecodingProvider.DecodeString(2756));
-                QueryItems items = searcher2.Get();
+                ManagementObjectSearcher searcher2 = new ManagementObjectSearcher(DecodingProvider.DecodeString(2756));
+                ManagementObjectCollection items = searcher2.Get();
                 foreach (string str2 in list)
                 {
-                    foreach (WmiObject enumerator3 in items)
+                    foreach (ManagementObject enumerator3 in items)
                     {
                         if ((enumerator3[DecodingProvider.DecodeString(2826)] != null) &&
                             (enumerator3[DecodingProvider.DecodeString(2826)].ToString() == str2) &&
@@ -354,8 +354,8 @@ namespace Licensing
             try
             {
                 ArrayList list = new ArrayList();
-                WmiSearcher searcher1 = new WmiSearcher(DecodingProvider.DecodeString(2612));
-                foreach (WmiObject enumerator2 in searcher1.Get())
+                ManagementObjectSearcher searcher1 = new ManagementObjectSearcher(DecodingProvider.DecodeString(2612));
+                foreach (ManagementObject enumerator2 in searcher1.Get())
                 {
                     if ((enumerator2[DecodingProvider.DecodeString(2674)] != null) &&
                         (enumerator2[DecodingProvider.DecodeString(2560)] != null) &&
@@ -393,11 +393,11 @@ namespace Licensing
                         }
                     }
                 }
-                WmiSearcher searcher2 = new WmiSearcher(DecodingProvider.DecodeString(2756));
-                QueryItems items = searcher2.Get();
+                ManagementObjectSearcher searcher2 = new ManagementObjectSearcher(DecodingProvider.DecodeString(2756));
+                ManagementObjectCollection items = searcher2.Get();
                 foreach (string str2 in list)
                 {
-                    foreach (WmiObject enumerator3 in items)
+                    foreach (ManagementObject enumerator3 in items)
                     {
                         if ((enumerator3[DecodingProvider.DecodeString(2826)] != null) &&
                             (enumerator3[DecodingProvider.DecodeString(2826)].ToString() == str2) &&

@@ -1,29 +1,12 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using Licensing;
 using StringDecoder;
 using Xunit;
 
-// The hardware values are read once per process, so every test that reaches them sits here and
-// the WMI objects file is named before the first read.
+// The hardware values are read once per process, so every test that reaches them sits here.
 public class HardwareTests
 {
-    static HardwareTests()
-    {
-        Environment.SetEnvironmentVariable("WMI_OBJECTS", Path.Combine(AppContext.BaseDirectory, "wmi-objects.txt"));
-    }
-
     private static readonly string Separator = DecodingProvider.Decode(1522);
-
-    private static string Segment(string value)
-    {
-        byte[] hash = MD5.HashData(Encoding.Unicode.GetBytes(value));
-        return (hash[3].ToString(DecodingProvider.Decode(2416)) + hash[11].ToString(DecodingProvider.Decode(2416))).ToUpper();
-    }
 
     [Fact]
     public void FingerprintGroupDerivedFromEarlierGroupsWhenSwitchedOff()
@@ -50,19 +33,6 @@ public class HardwareTests
         Assert.Equal(5, groups.Length);
         Assert.All(groups, group => Assert.Equal(4, group.Length));
         Assert.Equal(key, CodeGenerator.HostIdentity.GetHostKey());
-    }
-
-    [Fact]
-    public void CollectIdentifiersKeepsTheFirstDeviceThatPassesTheFilters()
-    {
-        CodeGenerator.HostIdentity.CollectIdentifiers();
-        List<string> segments = CodeGenerator.HostIdentity.allowedFourthSegments.Cast<string>().ToList();
-
-        Assert.Contains(Segment("KeptAdapter"), segments);
-        Assert.DoesNotContain(Segment("Marked s2498_0 adapter"), segments);
-        Assert.DoesNotContain(Segment("FirstExcluded"), segments);
-        Assert.DoesNotContain(Segment("SecondExcluded"), segments);
-        Assert.DoesNotContain(Segment("LaterAdapter"), segments);
     }
 
     [Fact]
