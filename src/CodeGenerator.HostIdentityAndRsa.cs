@@ -5,7 +5,7 @@ namespace Licensing
         internal partial class HostIdentity
         {
             private static bool initialized;
-            private static string primaryMacKey;
+            private static string requiredFirstSegment;
             private static string requiredThirdSegment;
             private static System.Collections.ArrayList allowedSecondSegments;
             internal static System.Collections.ArrayList allowedFourthSegments;
@@ -22,13 +22,13 @@ namespace Licensing
                     return;
                 }
                 initialized = true;
-                byte[] fallbackHash = StringDecoder.DecodingProvider.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CodeGenerator.GetMachineId()));
-                primaryMacKey = fallbackHash[3].ToString(StringDecoder.DecodingProvider.Decode(1098381737 ^ 1098379481));
-                primaryMacKey += fallbackHash[11].ToString(StringDecoder.DecodingProvider.Decode(1005180274 ^ 1005181954));
-                primaryMacKey = primaryMacKey.ToUpper();
-                byte[] extendedHash = StringDecoder.DecodingProvider.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CodeGenerator.GetProcessorId()));
-                requiredThirdSegment = extendedHash[3].ToString(StringDecoder.DecodingProvider.Decode(1098381737 ^ 1098379481));
-                requiredThirdSegment += extendedHash[11].ToString(StringDecoder.DecodingProvider.Decode(1005180274 ^ 1005181954));
+                byte[] machineIdHash = StringDecoder.DecodingProvider.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CodeGenerator.GetMachineId()));
+                requiredFirstSegment = machineIdHash[3].ToString(StringDecoder.DecodingProvider.Decode(1098381737 ^ 1098379481));
+                requiredFirstSegment += machineIdHash[11].ToString(StringDecoder.DecodingProvider.Decode(1005180274 ^ 1005181954));
+                requiredFirstSegment = requiredFirstSegment.ToUpper();
+                byte[] processorIdHash = StringDecoder.DecodingProvider.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CodeGenerator.GetProcessorId()));
+                requiredThirdSegment = processorIdHash[3].ToString(StringDecoder.DecodingProvider.Decode(1098381737 ^ 1098379481));
+                requiredThirdSegment += processorIdHash[11].ToString(StringDecoder.DecodingProvider.Decode(1005180274 ^ 1005181954));
                 requiredThirdSegment = requiredThirdSegment.ToUpper();
                 try
                 {
@@ -211,7 +211,7 @@ namespace Licensing
                 EnableSecondCheck = true;
                 EnableThirdCheck = true;
                 EnableFourthCheck = false;
-                primaryMacKey = "";
+                requiredFirstSegment = "";
                 requiredThirdSegment = "";
                 allowedSecondSegments = new System.Collections.ArrayList();
                 allowedFourthSegments = new System.Collections.ArrayList();

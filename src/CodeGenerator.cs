@@ -10,21 +10,20 @@ namespace Licensing
 {
     internal sealed partial class CodeGenerator
     {
-        // Fields: the hardware reads below cache their value here on the first call.
-        private static bool LegacyFlag1;
-        private static bool LegacyFlag2;
-        private static bool LegacyFlag3;
-        private static bool LegacyFlag4;
-        private static bool LegacyFlag5;
-        private static string LegacyText1 = "";
-        private static string LegacyText2 = "";
-        private static string LegacyText3 = "";
-        private static string LegacyText4 = "";
-        private static string LegacyText5 = "";
+        // The hardware reads below cache their value here on the first call.
+        private static bool deviceNameRead;
+        private static bool boardSerialRead;
+        private static bool processorIdRead;
+        private static bool serialNumberRead;
+        private static bool machineIdRead;
+        private static string deviceName = "";
+        private static string boardSerial = "";
+        private static string processorId = "";
+        private static string serialNumber = "";
+        private static string machineId = "";
 
-        // Methods
-        internal static string BuildFingerprint(bool useFallbackValue, bool useUpperValue,
-            bool useExtendedValue, bool useSerialNumber)
+        internal static string BuildFingerprint(bool useMachineId, bool useMacAddress,
+            bool useProcessorId, bool useSerialNumber)
         {
             // Builds five groups of hash bytes: four optional groups, each followed by the
             // separator, and a final group with no separator. A group that is switched off hashes
@@ -36,7 +35,7 @@ namespace Licensing
             // machine key store instead of the current user's profile.
             RSACryptoServiceProvider.UseMachineKeyStore = true;
             byte[] data;
-            if (useFallbackValue)
+            if (useMachineId)
             {
                 // Text is hashed as UTF-16 (Encoding.Unicode), so a stored code only matches while
                 // this encoding and these byte positions stay the same.
@@ -53,7 +52,7 @@ namespace Licensing
             }
 
             byte[] buffer2;
-            if (useUpperValue)
+            if (useMacAddress)
             {
                 buffer2 = DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(SystemInfo.GetPrimaryMacAddress()));
                 result += buffer2[3].ToString(DecodingProvider.DecodeString(2416));
@@ -69,7 +68,7 @@ namespace Licensing
             }
 
             byte[] buffer3;
-            if (useExtendedValue)
+            if (useProcessorId)
             {
                 buffer3 = DecodingProvider.ComputeHash(Encoding.Unicode.GetBytes(GetProcessorId()));
                 result += buffer3[3].ToString(DecodingProvider.DecodeString(2416));
@@ -110,12 +109,12 @@ namespace Licensing
         /// </summary>
         private static string GetDeviceName()
         {
-            if (LegacyFlag1)
+            if (deviceNameRead)
             {
-                return LegacyText1;
+                return deviceName;
             }
             // The flag is set before querying, so a failing query is not retried on later calls.
-            LegacyFlag1 = true;
+            deviceNameRead = true;
             try
             {
                 string str = string.Empty;
@@ -171,20 +170,20 @@ namespace Licensing
                 {
                     str = "";
                 }
-                LegacyText1 = str;
-                if (LegacyText1.Length > 0)
+                deviceName = str;
+                if (deviceName.Length > 0)
                 {
                     // When there is no backslash, Split returns the whole string as one element,
                     // so the value is kept unchanged.
-                    string[] strArray = LegacyText1.Split('\\');
-                    LegacyText1 = strArray[strArray.Length - 1];
+                    string[] strArray = deviceName.Split('\\');
+                    deviceName = strArray[strArray.Length - 1];
                 }
             }
             catch
             {
-                LegacyText1 = "";
+                deviceName = "";
             }
-            return LegacyText1;
+            return deviceName;
         }
 
         /// <summary>
@@ -193,11 +192,11 @@ namespace Licensing
         /// </summary>
         private static string GetBoardSerial()
         {
-            if (LegacyFlag2)
+            if (boardSerialRead)
             {
-                return LegacyText2;
+                return boardSerial;
             }
-            LegacyFlag2 = true;
+            boardSerialRead = true;
             try
             {
                 string str = string.Empty;
@@ -244,18 +243,18 @@ namespace Licensing
                 {
                     str = "";
                 }
-                LegacyText2 = str;
-                if (LegacyText2.Length > 0)
+                boardSerial = str;
+                if (boardSerial.Length > 0)
                 {
-                    string[] strArray = LegacyText2.Split('\\');
-                    LegacyText2 = strArray[strArray.Length - 1];
+                    string[] strArray = boardSerial.Split('\\');
+                    boardSerial = strArray[strArray.Length - 1];
                 }
             }
             catch
             {
-                LegacyText2 = "";
+                boardSerial = "";
             }
-            return LegacyText2;
+            return boardSerial;
         }
 
         /// <summary>
@@ -266,11 +265,11 @@ namespace Licensing
         /// </summary>
         private static string GetProcessorId()
         {
-            if (LegacyFlag3)
+            if (processorIdRead)
             {
-                return LegacyText3;
+                return processorId;
             }
-            LegacyFlag3 = true;
+            processorIdRead = true;
             try
             {
                 ArrayList list = new ArrayList();
@@ -297,8 +296,8 @@ namespace Licensing
                                 // its first untrimmed character is not 0x1F.
                                 if (((obj2 != null) && (obj2.ToString().Trim() != string.Empty)) && (obj2.ToString()[0] != Convert.ToChar(0x1f)))
                                 {
-                                    LegacyText3 = obj2.ToString().Trim();
-                                    return LegacyText3;
+                                    processorId = obj2.ToString().Trim();
+                                    return processorId;
                                 }
                             }
                             list.Add(enumerator2[DecodingProvider.DecodeString(2674)].ToString());
@@ -326,15 +325,15 @@ namespace Licensing
                             }
                             // Unlike the first pass, this value also has the decoded substring
                             // removed.
-                            LegacyText3 = obj3.ToString().Trim().Replace(DecodingProvider.DecodeString(1700), "");
-                            return LegacyText3;
+                            processorId = obj3.ToString().Trim().Replace(DecodingProvider.DecodeString(1700), "");
+                            return processorId;
                         }
                     }
                 }
             }
             catch
             {
-                LegacyText3 = "";
+                processorId = "";
             }
             return "";
         }
@@ -346,11 +345,11 @@ namespace Licensing
         /// </summary>
         private static string GetSerialNumber()
         {
-            if (LegacyFlag4)
+            if (serialNumberRead)
             {
-                return LegacyText4;
+                return serialNumber;
             }
-            LegacyFlag4 = true;
+            serialNumberRead = true;
             try
             {
                 ArrayList list = new ArrayList();
@@ -385,8 +384,8 @@ namespace Licensing
                                 object obj2 = enumerator2[DecodingProvider.DecodeString(2728)];
                                 if (((obj2 != null) && (obj2.ToString().Trim() != string.Empty)) && (obj2.ToString()[0] != Convert.ToChar(0x1f)))
                                 {
-                                    LegacyText4 = obj2.ToString().Trim();
-                                    return LegacyText4;
+                                    serialNumber = obj2.ToString().Trim();
+                                    return serialNumber;
                                 }
                             }
                             list.Add(enumerator2[DecodingProvider.DecodeString(2674)].ToString());
@@ -408,15 +407,15 @@ namespace Licensing
                             {
                                 break;
                             }
-                            LegacyText4 = obj3.ToString().Trim().Replace(DecodingProvider.DecodeString(1700), "");
-                            return LegacyText4;
+                            serialNumber = obj3.ToString().Trim().Replace(DecodingProvider.DecodeString(1700), "");
+                            return serialNumber;
                         }
                     }
                 }
             }
             catch
             {
-                LegacyText4 = "";
+                serialNumber = "";
             }
             return "";
         }
@@ -427,20 +426,20 @@ namespace Licensing
         /// </summary>
         private static string GetMachineId()
         {
-            if (LegacyFlag5)
+            if (machineIdRead)
             {
-                return LegacyText5;
+                return machineId;
             }
-            LegacyFlag5 = true;
+            machineIdRead = true;
             try
             {
-                LegacyText5 = DiskSerialReader.GetDiskSerial();
+                machineId = DiskSerialReader.GetDiskSerial();
             }
             catch
             {
-                LegacyText5 = DecodingProvider.DecodeString(2882);
+                machineId = DecodingProvider.DecodeString(2882);
             }
-            return LegacyText5;
+            return machineId;
         }
 
         private static byte[] GetHashBytes(string text)
