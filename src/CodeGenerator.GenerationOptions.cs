@@ -27,10 +27,10 @@ namespace Licensing
                         // then two for the month, then two for the day. A value shorter than eight
                         // characters or an impossible date throws. The empty catch then leaves
                         // ActivationDate unchanged.
-                        string pra = section.GetValue(StringDecoder.DecodingProvider.Decode(-1037648770 ^ -1037661062)).Substring(0, 4);
-                        string pra2 = section.GetValue(StringDecoder.DecodingProvider.Decode(1776751461 ^ -446352096 ^ -1937631679)).Substring(4, 2);
-                        string pra3 = section.GetValue(StringDecoder.DecodingProvider.Decode(-615630299 << 4 ^ -1260154284)).Substring(6, 2);
-                        this.ActivationDate = new DateTime(Convert.ToInt32(pra), Convert.ToInt32(pra2), Convert.ToInt32(pra3));
+                        string year = section.GetValue(StringDecoder.DecodingProvider.Decode(-1037648770 ^ -1037661062)).Substring(0, 4);
+                        string month = section.GetValue(StringDecoder.DecodingProvider.Decode(1776751461 ^ -446352096 ^ -1937631679)).Substring(4, 2);
+                        string day = section.GetValue(StringDecoder.DecodingProvider.Decode(-615630299 << 4 ^ -1260154284)).Substring(6, 2);
+                        this.ActivationDate = new DateTime(Convert.ToInt32(year), Convert.ToInt32(month), Convert.ToInt32(day));
                     }
                 } catch { }
                 // This is outside any try, so a failure here ends ReadSettings. Every setting read
@@ -128,9 +128,9 @@ namespace Licensing
                 // outside any try, so a missing or invalid Base64 value throws out of
                 // ReadSettings.
                 if (this.ShowPreview == false)
-                    this.irowF06Uq5e = Convert.FromBase64String(section.GetValue(StringDecoder.DecodingProvider.Decode(-1302169820 ^ -1302183692)));
+                    this.keyBytes = Convert.FromBase64String(section.GetValue(StringDecoder.DecodingProvider.Decode(-1302169820 ^ -1302183692)));
                 else
-                    this.irowF06Uq5e = new CodeGenerator.HardwareFingerprint().GetKeyBytes();
+                    this.keyBytes = new CodeGenerator.HardwareFingerprint().GetKeyBytes();
                 try {
                     if (section.GetValue(StringDecoder.DecodingProvider.Decode(1243163813 ^ 1243160333)) != null)
                         this.HasIcon = bool.Parse(section.GetValue(StringDecoder.DecodingProvider.Decode(205712463 ^ 205709287)));
@@ -189,13 +189,13 @@ namespace Licensing
                     // The list is cleared first, so a failed read leaves only the pairs added
                     // before the failure. Items alternate key|value, so "a|1|b|2" gives two pairs,
                     // and an odd trailing item is ignored.
-                    this.f87wFlilMwe.Clear();
+                    this.customValues.Clear();
                     string[] array = section.GetValue(StringDecoder.DecodingProvider.Decode(-1268088387 ^ -1268077145)).Split(new char[] {'|'});
                     // Keys and values pass through the same two replacements in this order.
                     // Swapping the order can change the result when one replacement produces the
                     // other's pattern.
                     for (int i = 0; i < (array.Length / 2); i++)
-                        this.f87wFlilMwe.Add(array[i * 2].Replace(StringDecoder.DecodingProvider.Decode(-697976480 ^ -697986412), StringDecoder.DecodingProvider.Decode(-693070532 << 1 ^ -1386151530)).Replace(StringDecoder.DecodingProvider.Decode(-693070532 << 1 ^ -1386150276), StringDecoder.DecodingProvider.Decode(~-1330216385 ^ 1330213492)), array[i * 2 + 1].Replace(StringDecoder.DecodingProvider.Decode(unchecked(1739740371 - -956609475) ^ -1598610590), StringDecoder.DecodingProvider.Decode(1378233004 ^ -615583364 ^ -1989611458)).Replace(StringDecoder.DecodingProvider.Decode(293522717 ^ 293527833), StringDecoder.DecodingProvider.Decode(-321549112 << 6 ^ 895696308)));
+                        this.customValues.Add(array[i * 2].Replace(StringDecoder.DecodingProvider.Decode(-697976480 ^ -697986412), StringDecoder.DecodingProvider.Decode(-693070532 << 1 ^ -1386151530)).Replace(StringDecoder.DecodingProvider.Decode(-693070532 << 1 ^ -1386150276), StringDecoder.DecodingProvider.Decode(~-1330216385 ^ 1330213492)), array[i * 2 + 1].Replace(StringDecoder.DecodingProvider.Decode(unchecked(1739740371 - -956609475) ^ -1598610590), StringDecoder.DecodingProvider.Decode(1378233004 ^ -615583364 ^ -1989611458)).Replace(StringDecoder.DecodingProvider.Decode(293522717 ^ 293527833), StringDecoder.DecodingProvider.Decode(-321549112 << 6 ^ 895696308)));
                 } catch { }
             }
 
@@ -380,10 +380,10 @@ namespace Licensing
             }
 
             /// <summary>
-            /// This reads uncompressed settings from path rather than writing to it, then decodes
-            /// the same text fields as LoadFromFile.
+            /// Reads uncompressed settings from path, then decodes the same text fields as
+            /// LoadFromFile.
             /// </summary>
-            public void ExportToFile(string path) {
+            public void LoadFromTextFile(string path) {
                 this.LoadLicenseSettings(new CodeGenerator.ExportBuilder(path));
                 if (this.Notes.Length > 0)
                     this.Notes = this.DecodeField(path, this.Notes);
@@ -428,8 +428,8 @@ namespace Licensing
             public string AuthorName { get; set; } = "";
             public string LicenseText { get; set; } = "";
 
-            internal byte[] irowF06Uq5e;
-            internal Hashtable f87wFlilMwe = new Hashtable();
+            internal byte[] keyBytes;
+            internal Hashtable customValues = new Hashtable();
 
             /// <summary>
             /// Reads the settings, then the text fields from the same section. A missing key gives

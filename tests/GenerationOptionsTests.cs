@@ -73,15 +73,15 @@ public class GenerationOptionsTests
         Assert.Equal(3, options.SchemaVersion);
         Assert.True(options.IsFloating);
         Assert.False(options.ShowPreview);
-        Assert.Equal(new byte[] { 1, 2, 3 }, options.irowF06Uq5e);
+        Assert.Equal(new byte[] { 1, 2, 3 }, options.keyBytes);
         Assert.True(options.HasIcon);
         Assert.Equal(1, options.IndentWidth);
         Assert.Equal(30, options.GracePeriodDays);
         Assert.Equal("note", options.Comment);
         Assert.Equal("v", options.EmbeddedLicense.GetSections().Find("inner").GetValue("k"));
-        Assert.Equal(2, options.f87wFlilMwe.Count);
-        Assert.Equal("1", options.f87wFlilMwe["a"]);
-        Assert.Equal("2" + DecodingProvider.Decode(11246), options.f87wFlilMwe["b"]);
+        Assert.Equal(2, options.customValues.Count);
+        Assert.Equal("1", options.customValues["a"]);
+        Assert.Equal("2" + DecodingProvider.Decode(11246), options.customValues["b"]);
     }
 
     [Fact]
@@ -101,9 +101,9 @@ public class GenerationOptionsTests
         Assert.Equal(1, options.IndentWidth);
         Assert.Equal(5, options.GracePeriodDays);
         Assert.Equal(CodeGenerator.LicenseEnums.IStyleProvider.Trial_Days, options.DefaultStyle);
-        Assert.Equal(32, options.irowF06Uq5e.Length);
+        Assert.Equal(32, options.keyBytes.Length);
         Assert.Null(options.EmbeddedLicense);
-        Assert.Empty(options.f87wFlilMwe);
+        Assert.Empty(options.customValues);
     }
 
     [Fact]
@@ -131,13 +131,13 @@ public class GenerationOptionsTests
     }
 
     [Fact]
-    public void ExportToFileReadsAPlainFile()
+    public void LoadFromTextFileReadsAPlainFile()
     {
         string path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "plain.ini");
         File.WriteAllText(path, Section + Key(12828, "9") + "Notes = " + Encrypt("plain.ini", "paid") + "\n");
         CodeGenerator.GenerationOptions options = new CodeGenerator.GenerationOptions();
 
-        options.ExportToFile(path);
+        options.LoadFromTextFile(path);
 
         Assert.Equal(9, options.GracePeriodDays);
         Assert.Equal("paid", options.Notes);
