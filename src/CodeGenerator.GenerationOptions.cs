@@ -518,7 +518,7 @@ namespace Licensing
 
             public uint Offset;
 
-            public uint Length;
+            public uint SerialNumberOffset;
 
             public CodeGenerator.SessionKey Session;
 
@@ -528,9 +528,9 @@ namespace Licensing
         }
 
         private struct NativeEntry {
-            public CodeGenerator.ModuleInfo Source;
+            public CodeGenerator.ModuleInfo PropertyId;
 
-            public CodeGenerator.StorageQueryType Target;
+            public CodeGenerator.StorageQueryType QueryType;
 
             public IntPtr Cookie;
         }

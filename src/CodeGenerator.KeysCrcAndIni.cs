@@ -38,8 +38,8 @@ namespace Licensing
 						if ((int)handle != -1)
 						{
 							CodeGenerator.NativeEntry query = default(CodeGenerator.NativeEntry);
-							query.Source = CodeGenerator.ModuleInfo.StorageDeviceProperty;
-							query.Target = CodeGenerator.StorageQueryType.PropertyStandardQuery;
+							query.PropertyId = CodeGenerator.ModuleInfo.StorageDeviceProperty;
+							query.QueryType = CodeGenerator.StorageQueryType.PropertyStandardQuery;
 							uint querySize = (uint)Marshal.SizeOf(typeof(CodeGenerator.NativeEntry));
 							IntPtr queryBuffer = Marshal.AllocHGlobal((int)querySize);
 							Marshal.StructureToPtr<CodeGenerator.NativeEntry>(query, queryBuffer, true);
@@ -53,13 +53,12 @@ namespace Licensing
 								CodeGenerator.NativeRecord descriptor = (CodeGenerator.NativeRecord)Marshal.PtrToStructure(outputBuffer, typeof(CodeGenerator.NativeRecord));
 								long bufferAddress = outputBuffer.ToInt64();
 								string serial = string.Empty;
-								if (descriptor.Length != 0U)
+								if (descriptor.SerialNumberOffset != 0U)
 								{
-									// descriptor.Length is used as a byte offset from the start of
-									// the output buffer, and the serial is read there as a
-									// null-terminated ANSI string. A zero offset leaves the serial
-									// empty, so the next drive is tried.
-									serial = Marshal.PtrToStringAnsi((IntPtr)(bufferAddress + (long)descriptor.Length));
+									// The offset counts from the start of the output buffer, and the
+									// serial is read there as a null-terminated ANSI string. A zero
+									// offset leaves the serial empty, so the next drive is tried.
+									serial = Marshal.PtrToStringAnsi((IntPtr)(bufferAddress + descriptor.SerialNumberOffset));
 								}
 								if (serial != null && serial.Length > 0)
 								{
