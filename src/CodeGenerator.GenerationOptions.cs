@@ -230,9 +230,8 @@ namespace Licensing
                 byte[] array = new byte[fileStream.Length];
                 fileStream.Read(array, 0, array.Length);
                 fileStream.Close();
-                byte[] data = array;
                 MemoryStream memoryStream = new MemoryStream();
-                memoryStream.Write(data, 0, data.Length);
+                memoryStream.Write(array, 0, array.Length);
                 CodeGenerator codeGenerator = new CodeGenerator();
                 byte[] encdata = codeGenerator.Decompress(memoryStream, true);
                 MemoryStream inStream = new MemoryStream(encdata.Length);
@@ -257,9 +256,8 @@ namespace Licensing
             }
 
             public void LoadFromCompressedArray(byte[] data) {
-                byte[] data2 = data;
                 MemoryStream memoryStream = new MemoryStream();
-                memoryStream.Write(data2, 0, data2.Length);
+                memoryStream.Write(data, 0, data.Length);
                 CodeGenerator codeGenerator = new CodeGenerator();
                 byte[] encdata = codeGenerator.Decompress(memoryStream, true);
                 MemoryStream inStream = new MemoryStream(encdata.Length);

@@ -343,7 +343,7 @@ namespace Licensing
                 {
                     throw new System.ArgumentException(StringDecoder.DecodingProvider.Decode(unchecked(-1059832865 + 708787633) ^ -351046430));
                 }
-                if ((object)modulus == null)
+                if (modulus == null)
                 {
                     throw new System.ArgumentException(StringDecoder.DecodingProvider.Decode(-1581555754 ^ 1116476230 ^ -482918102));
                 }
@@ -362,7 +362,7 @@ namespace Licensing
                 {
                     throw new System.ArgumentException(StringDecoder.DecodingProvider.Decode(209762526 ^ 209761708));
                 }
-                if ((object)privateExponent == null)
+                if (privateExponent == null)
                 {
                     throw new System.ArgumentException(StringDecoder.DecodingProvider.Decode(-894851554 ^ -894851044));
                 }

@@ -19,11 +19,10 @@ namespace Licensing
 			{
 				try
 				{
-					int drive = 0;
 					int driveCount = 16;
 					// Drives 0 to 15 are tried in order, and the first one that yields a non-empty
 					// serial wins.
-					for (drive = 0; drive < driveCount; drive = drive + 1)
+					for (int drive = 0; drive < driveCount; drive++)
 					{
 						string devicePath = Decode(373717013 ^ 373716853) + drive.ToString();
 						IntPtr handle;
@@ -131,7 +130,6 @@ namespace Licensing
 					bool loaded = false;
 					if (binaryReader.BaseStream.Length == 32L)
 					{
-						this.SetKeyBytes(new byte[binaryReader.BaseStream.Length]);
 						this.SetKeyBytes(binaryReader.ReadBytes((int)binaryReader.BaseStream.Length));
 						loaded = true;
 						this.SetIsEncoded(true);
@@ -462,7 +460,7 @@ namespace Licensing
 			public static void InitializeTableFromInt64(long value)
 			{
 				// Keeps the low 32 bits, e.g. 0x1EDB88320 becomes 0xEDB88320.
-				uint converted = (uint)(value & 4294967295L);
+				uint converted = (uint)(value & uint.MaxValue);
 				CodeGenerator.Crc32.InitializeTable(converted);
 			}
 
@@ -480,9 +478,8 @@ namespace Licensing
 					throw new InvalidOperationException(Decode(-1581555754 ^ 1116476230 ^ -482917548));
 				}
 				uint length = (uint)data.Length;
-				uint index = 0U;
 				uint crc = uint.MaxValue;
-				for (index = 0U; index < length; index += 1U)
+				for (uint index = 0U; index < length; index += 1U)
 				{
 					// Reflected, table-driven update: the low byte of crc, XORed with the data
 					// byte, selects the table entry.
@@ -491,7 +488,7 @@ namespace Licensing
 				// The final XOR means empty input gives four zero bytes. With the default table,
 				// ASCII "123456789" gives 0xCBF43926, returned in BitConverter byte order (26 39
 				// F4 CB on little-endian machines).
-				return BitConverter.GetBytes(crc ^ 4294967295U);
+				return BitConverter.GetBytes(crc ^ uint.MaxValue);
 			}
 
 			public static byte[] ComputeAsciiCrc(string text)
@@ -793,7 +790,6 @@ namespace Licensing
 
 			public ParseException()
 			{
-				this.detail = "";
 				this.detail = Decode(1669338065 ^ -967867923 ^ -1513127230);
 			}
 
@@ -804,7 +800,6 @@ namespace Licensing
 
 			public ParseException(string message) : base(message)
 			{
-				this.detail = "";
 				this.detail = message;
 			}
 
