@@ -274,33 +274,33 @@ namespace Licensing
             {
                 ArrayList list = new ArrayList();
                 ManagementObjectSearcher searcher1 = new ManagementObjectSearcher(DecodingProvider.DecodeString(2612));
-                foreach (ManagementObject enumerator2 in searcher1.Get())
+                foreach (ManagementObject item in searcher1.Get())
                 {
-                    if (enumerator2[DecodingProvider.DecodeString(2674)] != null &&
-                        enumerator2[DecodingProvider.DecodeString(2560)] != null &&
-                        enumerator2[DecodingProvider.DecodeString(2560)].ToString() != DecodingProvider.DecodeString(2590) &&
-                        enumerator2[DecodingProvider.DecodeString(2560)].ToString() != DecodingProvider.DecodeString(2600))
+                    if (item[DecodingProvider.DecodeString(2674)] != null &&
+                        item[DecodingProvider.DecodeString(2560)] != null &&
+                        item[DecodingProvider.DecodeString(2560)].ToString() != DecodingProvider.DecodeString(2590) &&
+                        item[DecodingProvider.DecodeString(2560)].ToString() != DecodingProvider.DecodeString(2600))
                     {
                         bool include = true;
-                        if (enumerator2[DecodingProvider.DecodeString(2516)] != null &&
-                            enumerator2[DecodingProvider.DecodeString(2516)].ToString() == DecodingProvider.DecodeString(2694))
+                        if (item[DecodingProvider.DecodeString(2516)] != null &&
+                            item[DecodingProvider.DecodeString(2516)].ToString() == DecodingProvider.DecodeString(2694))
                         {
                             include = false;
                         }
                         if (include)
                         {
-                            if (enumerator2[DecodingProvider.DecodeString(2728)] != null)
+                            if (item[DecodingProvider.DecodeString(2728)] != null)
                             {
-                                object obj2 = enumerator2[DecodingProvider.DecodeString(2728)];
+                                object value = item[DecodingProvider.DecodeString(2728)];
                                 // A value counts as usable when it is non-blank after trimming and
                                 // its first untrimmed character is not 0x1F.
-                                if (((obj2 != null) && (obj2.ToString().Trim() != string.Empty)) && (obj2.ToString()[0] != Convert.ToChar(0x1f)))
+                                if (((value != null) && (value.ToString().Trim() != string.Empty)) && (value.ToString()[0] != Convert.ToChar(0x1f)))
                                 {
-                                    processorId = obj2.ToString().Trim();
+                                    processorId = value.ToString().Trim();
                                     return processorId;
                                 }
                             }
-                            list.Add(enumerator2[DecodingProvider.DecodeString(2674)].ToString());
+                            list.Add(item[DecodingProvider.DecodeString(2674)].ToString());
                         }
                     }
                 }
@@ -308,16 +308,16 @@ namespace Licensing
                 // is empty, nothing matches and empty is returned.
                 ManagementObjectSearcher searcher2 = new ManagementObjectSearcher(DecodingProvider.DecodeString(2756));
                 ManagementObjectCollection items = searcher2.Get();
-                foreach (string str2 in list)
+                foreach (string key in list)
                 {
-                    foreach (ManagementObject enumerator3 in items)
+                    foreach (ManagementObject match in items)
                     {
-                        if ((enumerator3[DecodingProvider.DecodeString(2826)] != null) &&
-                            (enumerator3[DecodingProvider.DecodeString(2826)].ToString() == str2) &&
-                            (enumerator3[DecodingProvider.DecodeString(2728)] != null))
+                        if ((match[DecodingProvider.DecodeString(2826)] != null) &&
+                            (match[DecodingProvider.DecodeString(2826)].ToString() == key) &&
+                            (match[DecodingProvider.DecodeString(2728)] != null))
                         {
-                            object obj3 = enumerator3[DecodingProvider.DecodeString(2728)];
-                            if (((obj3 == null) || (obj3.ToString() == string.Empty)) || (obj3.ToString()[0] == Convert.ToChar(0x1f)))
+                            object value = match[DecodingProvider.DecodeString(2728)];
+                            if (((value == null) || (value.ToString() == string.Empty)) || (value.ToString()[0] == Convert.ToChar(0x1f)))
                             {
                                 // An unusable match ends the search for this key only; the loop
                                 // then tries the next collected key.
@@ -325,7 +325,7 @@ namespace Licensing
                             }
                             // Unlike the first pass, this value also has the decoded substring
                             // removed.
-                            processorId = obj3.ToString().Trim().Replace(DecodingProvider.DecodeString(1700), "");
+                            processorId = value.ToString().Trim().Replace(DecodingProvider.DecodeString(1700), "");
                             return processorId;
                         }
                     }
@@ -354,24 +354,24 @@ namespace Licensing
             {
                 ArrayList list = new ArrayList();
                 ManagementObjectSearcher searcher1 = new ManagementObjectSearcher(DecodingProvider.DecodeString(2612));
-                foreach (ManagementObject enumerator2 in searcher1.Get())
+                foreach (ManagementObject item in searcher1.Get())
                 {
-                    if ((enumerator2[DecodingProvider.DecodeString(2674)] != null) &&
-                        (enumerator2[DecodingProvider.DecodeString(2560)] != null) &&
-                        (enumerator2[DecodingProvider.DecodeString(2560)].ToString() != DecodingProvider.DecodeString(2590)) &&
-                        (enumerator2[DecodingProvider.DecodeString(2560)].ToString() != DecodingProvider.DecodeString(2600)))
+                    if ((item[DecodingProvider.DecodeString(2674)] != null) &&
+                        (item[DecodingProvider.DecodeString(2560)] != null) &&
+                        (item[DecodingProvider.DecodeString(2560)].ToString() != DecodingProvider.DecodeString(2590)) &&
+                        (item[DecodingProvider.DecodeString(2560)].ToString() != DecodingProvider.DecodeString(2600)))
                     {
                         bool include = true;
-                        if (enumerator2[DecodingProvider.DecodeString(2516)] != null &&
-                            enumerator2[DecodingProvider.DecodeString(2516)].ToString() == DecodingProvider.DecodeString(2694))
+                        if (item[DecodingProvider.DecodeString(2516)] != null &&
+                            item[DecodingProvider.DecodeString(2516)].ToString() == DecodingProvider.DecodeString(2694))
                         {
                             include = false;
                         }
                         // This check runs only when the object is still included and the property
                         // is present, so a null property never reaches ToUpper.
-                        if (include && enumerator2[DecodingProvider.DecodeString(2516)] != null)
+                        if (include && item[DecodingProvider.DecodeString(2516)] != null)
                         {
-                            string upper = enumerator2[DecodingProvider.DecodeString(2516)].ToString().ToUpper();
+                            string upper = item[DecodingProvider.DecodeString(2516)].ToString().ToUpper();
                             if (upper.IndexOf(DecodingProvider.DecodeString(2836)) >= 0 || upper.IndexOf(DecodingProvider.DecodeString(2860)) >= 0)
                             {
                                 include = false;
@@ -379,35 +379,35 @@ namespace Licensing
                         }
                         if (include)
                         {
-                            if (enumerator2[DecodingProvider.DecodeString(2728)] != null)
+                            if (item[DecodingProvider.DecodeString(2728)] != null)
                             {
-                                object obj2 = enumerator2[DecodingProvider.DecodeString(2728)];
-                                if (((obj2 != null) && (obj2.ToString().Trim() != string.Empty)) && (obj2.ToString()[0] != Convert.ToChar(0x1f)))
+                                object value = item[DecodingProvider.DecodeString(2728)];
+                                if (((value != null) && (value.ToString().Trim() != string.Empty)) && (value.ToString()[0] != Convert.ToChar(0x1f)))
                                 {
-                                    serialNumber = obj2.ToString().Trim();
+                                    serialNumber = value.ToString().Trim();
                                     return serialNumber;
                                 }
                             }
-                            list.Add(enumerator2[DecodingProvider.DecodeString(2674)].ToString());
+                            list.Add(item[DecodingProvider.DecodeString(2674)].ToString());
                         }
                     }
                 }
                 ManagementObjectSearcher searcher2 = new ManagementObjectSearcher(DecodingProvider.DecodeString(2756));
                 ManagementObjectCollection items = searcher2.Get();
-                foreach (string str2 in list)
+                foreach (string key in list)
                 {
-                    foreach (ManagementObject enumerator3 in items)
+                    foreach (ManagementObject match in items)
                     {
-                        if ((enumerator3[DecodingProvider.DecodeString(2826)] != null) &&
-                            (enumerator3[DecodingProvider.DecodeString(2826)].ToString() == str2) &&
-                            (enumerator3[DecodingProvider.DecodeString(2728)] != null))
+                        if ((match[DecodingProvider.DecodeString(2826)] != null) &&
+                            (match[DecodingProvider.DecodeString(2826)].ToString() == key) &&
+                            (match[DecodingProvider.DecodeString(2728)] != null))
                         {
-                            object obj3 = enumerator3[DecodingProvider.DecodeString(2728)];
-                            if (((obj3 == null) || (obj3.ToString() == string.Empty)) || (obj3.ToString()[0] == Convert.ToChar(0x1f)))
+                            object value = match[DecodingProvider.DecodeString(2728)];
+                            if (((value == null) || (value.ToString() == string.Empty)) || (value.ToString()[0] == Convert.ToChar(0x1f)))
                             {
                                 break;
                             }
-                            serialNumber = obj3.ToString().Trim().Replace(DecodingProvider.DecodeString(1700), "");
+                            serialNumber = value.ToString().Trim().Replace(DecodingProvider.DecodeString(1700), "");
                             return serialNumber;
                         }
                     }
